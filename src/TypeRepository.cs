@@ -137,7 +137,7 @@ namespace Boilen.Primitives {
         /// <param name="value">The value to format.</param>
         /// <param name="silverlight">Indicates whether to create markup for Silverlight.</param>
         /// <returns>The formatted representation of <paramref name="value"/>.</returns>
-        public string GetValueString<T>(T value, bool silverlight) {
+        public string GetValueString<T>(T value, bool silverlight = false) {
             // Must come first, since ToString below would throw on null.
             if(value == null)
                 return "null";

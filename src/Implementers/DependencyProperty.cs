@@ -703,7 +703,7 @@ namespace Boilen.Primitives.Implementers
 				if (Options != WinFrameworkPropertyMetadataOptions.None)
 				{
 					args.AddMetadataArgument(Parent.TypeRepository.GetValueString(Options,
-						isProperty: false), DependencyPropertyMetadataKind.Framework);
+						silverlight: false), DependencyPropertyMetadataKind.Framework);
 				}
 			}
 
@@ -1270,7 +1270,7 @@ namespace Boilen.Primitives.Implementers
 			BlockMember accessorMethodBody = new BlockMember(slFullAccessorName,
 				String.Format(body, TypeName, firstParameterName, slFullPropertyName));
 			// The element argument is null-guarded before GetValue or SetValue is called.
-			accessorMethodBody.AddGuards(Guard.NotNull(CreateDoc(null), firstParameterName, true));
+			accessorMethodBody.AddGuards(new[] { Guard.NotNull(CreateDoc(null), firstParameterName, true) });
 
 			XElement docs = XmlDocumentation.GetDocMember(dockMethod);
 			Doc doc = CreateDoc(null)

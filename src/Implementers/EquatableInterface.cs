@@ -113,7 +113,7 @@ namespace Boilen.Primitives.Implementers {
 		/// </summary>
 		protected override IEnumerable<Member> InterfaceMembers {
 			get {
-				IEnumerable<ITarget> equatableProperties = GetTargetData(t => t.Equatable, t => t);
+				IEnumerable<ITarget> equatableProperties = GetTargetData<ITarget, ITarget>(t => t.Equatable, t => t);
 				// Unless Custom is set, at least one equatable target has to exist, or else the
 				// generated Equals would contain no comparisons.
 				Ensure.Satisfies(EqualsImplementation.HasFlag(Implementation.Custom) || equatableProperties.Any(),

@@ -27,8 +27,8 @@ namespace Boilen.Primitives.Implementers {
 		/// <remarks>The default implementation returns the member's own interface to implement.</remarks>
 		protected virtual IEnumerable<InheritanceMember> ImplementedInterfaces {
 			get {
-				// By default this inherits the interface by this implementer's name.
-				yield return new InheritanceMember(Name);
+				// By default this inherits the interface by this implementer's member name.
+				yield return new InheritanceMember(MemberName);
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace Boilen.Primitives.Implementers {
 
 			// The group is created even when CreateGroup is false, but it is yielded only if
 			// CreateGroup is true.
-			var group = new MemberGroup(Name + " Members");
+			var group = new MemberGroup(MemberName + " Members");
 			foreach (var member in InterfaceMembers) {
 				if (CreateGroup)
 					group.Members.Add(member);

@@ -77,7 +77,7 @@ namespace Boilen.Primitives.Members
       /// <param name="parentType">
       /// The type of the parent of the member being documented, if any.
       /// </param>
-      public Doc(string fullyQualifiedName, string name, string type, string parentType)
+      public Doc(string fullyQualifiedName, string name, string type, string parentType = null)
          : this(fullyQualifiedName, parentType ?? name, StandardReplacements, StandardExpanders)
       {
          // The delegated constructor has already run when these checks execute, so includeType_ is
@@ -377,7 +377,8 @@ namespace Boilen.Primitives.Members
                value = value.Replace(replacement.Key, replacement.Value);
          }
 
-         for (var charIndex = 0; ; )
+         var charIndex = 0;
+         for (; ; )
          {
             var startIndex = value.IndexOf(ExpanderDelimiter, charIndex);
             if (startIndex < 0)

@@ -25,7 +25,7 @@ namespace Boilen.Primitives.Members {
         /// <param name="name">The name of the method.</param>
         /// <param name="returnType">The type this method returns.</param>
         /// <param name="body">The method body. Pass <c>null</c> to create a partial method declaration only.</param>
-        public MethodMember(string name, string returnType, BlockMember body) : base(name, returnType, !IsConstructor(body), "public") {
+        public MethodMember(string name, string returnType, BlockMember body = null) : base(name, returnType, !IsConstructor(body), "public") {
             // A null body makes this a partial method declaration; OnDocChanged reads Body without
             // a null check.
             body_ = body;
