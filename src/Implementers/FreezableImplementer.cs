@@ -42,7 +42,7 @@ namespace Boilen.Primitives.Implementers {
 
 		protected override IEnumerable<Member> GetMembers() {
 			if (!Parent.Type.IsAbstract) {
-				yield return new MethodMember("CreateInstanceCore", TypeName, new BlockMember("CreateInstanceCore", "return new " + Parent.TypeName + "();")) {
+				yield return new MethodMember("CreateInstanceCore", TypeName, new BlockMember("CreateInstanceCore", w => w.WriteLine("return new {0}();", Parent.TypeName))) {
 					Doc = new Doc(Parent.DocTypeName, Parent.TypeName, Parent.DocTypeName) { InheritFrom = "" },
 					Modifiers = "protected override",
 					Condition = CompilationSymbol.NotSilverlight

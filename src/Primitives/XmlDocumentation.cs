@@ -17,6 +17,11 @@ namespace Boilen.Primitives {
 			Ensure.NotNull(member);
 
 			Type type = member as Type ?? member.DeclaringType;
+			// A member of a constructed generic type is documented as the member of its definition.
+			if (type != member && type.IsGenericType && !type.IsGenericTypeDefinition) {
+				const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
+				member = type.GetGenericTypeDefinition().GetMembers(all).First(m => m.MetadataToken == member.MetadataToken);
+			}
 			XElement element;
 			GetMembers(type.Assembly).TryGetValue(GetDocId(member), out element);
 			return element;
