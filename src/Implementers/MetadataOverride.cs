@@ -62,12 +62,12 @@ namespace Boilen.Primitives.Implementers {
 			yield return new InitializationMember(MemberName + "Property", w => w.Write(call)) {
 				MemberScope = Parent.TypeNamePrefix,
 				WriteVariableAssignment = false,
-				Condition = CompilationSymbol.NotSilverlight
+				Condition = CompilationSymbol.NotSilverlight.Append(Condition)
 			};
 
 			if (OverrideInSilverlight && defaultValue_ != null) {
 				yield return new InitializationMember(MemberName, defaultValue_) {
-					Condition = CompilationSymbol.Silverlight
+					Condition = CompilationSymbol.Silverlight.Append(Condition)
 				};
 			}
 		}

@@ -29,7 +29,7 @@ namespace Boilen.Primitives.Implementers {
 				foreach (var defaultValue in DefaultValues.Where(d => InitializeDefaultValueInConstructor(d.Value))) {
 					yield return new InitializationMember(FieldName, w => w.Write("this.SetValue({0}, {1})", DependencyPropertyUpdateName, defaultValue.Value)) {
 						WriteVariableAssignment = false,
-						Condition = defaultValue.Key
+						Condition = defaultValue.Key.Append(Condition)
 					};
 				}
 			}
