@@ -11,10 +11,6 @@ namespace System.Windows
     /// <summary>Stand-in for the metadata of UI element properties.</summary>
     public class UIPropertyMetadata : PropertyMetadata
     {
-        public UIPropertyMetadata()
-        {
-        }
-
         public UIPropertyMetadata(object defaultValue)
             : base(defaultValue)
         {
@@ -55,16 +51,6 @@ namespace System.Windows.Media
         public override int GetHashCode()
         {
             return (A << 24) | (R << 16) | (G << 8) | B;
-        }
-
-        public static bool operator ==(Color color1, Color color2)
-        {
-            return color1.Equals(color2);
-        }
-
-        public static bool operator !=(Color color1, Color color2)
-        {
-            return !color1.Equals(color2);
         }
     }
 
