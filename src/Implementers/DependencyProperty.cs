@@ -800,6 +800,44 @@ namespace Boilen.Primitives.Implementers
 			return args;
 		}
 		
+		/// <summary>
+		/// Gets the arguments of a registration that come before the metadata: the name, the
+		/// property type and the owner type.
+		/// </summary>
+		protected string[] RegistrationArguments
+		{
+			get
+			{
+				return new[] { TypeRepository.EscapeString(AccessorName), "typeof(" + TypeName + ")", "typeof(" + Parent.TypeName + ")" };
+			}
+		}
+
+		/// <summary>
+		/// Creates the type initializer statement that assigns a field from a registration call,
+		/// its arguments one to a line and the metadata last.
+		/// </summary>
+		protected InitializationMember CreateRegistration(string fieldName, string method, IEnumerable<string> arguments, bool silverlight, CompilationSymbol condition)
+		{
+			DependencyPropertyMetadata metadata = BuildRegistrationArguments(silverlight);
+			return new InitializationMember(fieldName, w =>
+			{
+				w.Write(method);
+				using (Enclose.Parenthesis(w))
+				using (Enclose.NewLine(w))
+				using (Enclose.Indent(w))
+				{
+					foreach (string argument in arguments)
+						w.WriteLine(argument + ",");
+					metadata.Write(w);
+				}
+			})
+			{
+				MemberScope = Parent.TypeNamePrefix,
+				ReferencedExtensions = metadata.UsedExtensions,
+				Condition = condition
+			};
+		}
+
 		protected Boolean InitializeDefaultValueInConstructor(String defaultValue)
 		{
 			return IsReadOnly && defaultValue != null && defaultValue.StartsWith("new ");

@@ -34,19 +34,11 @@ namespace Boilen.Primitives.Implementers {
 		protected override IEnumerable<InitializationMember> Initializers {
 			get {
 				string existingField = Parent.TypeRepository.GetTypeName(existingProperty_.OwnerType) + "." + existingProperty_.Name + MemberKind;
-				yield return CreateRegistration(false, existingField + ".AddOwner", new[] { "typeof(" + Parent.TypeName + ")" }, CompilationSymbol.NotSilverlight);
-				yield return CreateRegistration(true, FieldTypeName + ".Register",
-					new[] { TypeRepository.EscapeString(AccessorName), "typeof(" + TypeName + ")", "typeof(" + Parent.TypeName + ")" }, CompilationSymbol.Silverlight);
+				yield return CreateRegistration(FieldName, existingField + ".AddOwner", new[] { "typeof(" + Parent.TypeName + ")" },
+					false, CompilationSymbol.NotSilverlight.Append(Condition));
+				yield return CreateRegistration(FieldName, FieldTypeName + ".Register", RegistrationArguments,
+					true, CompilationSymbol.Silverlight.Append(Condition));
 			}
-		}
-
-		private InitializationMember CreateRegistration(bool silverlight, string method, string[] arguments, CompilationSymbol condition) {
-			DependencyPropertyMetadata metadata = BuildRegistrationArguments(silverlight);
-			return new InitializationMember(FieldName, w => NewDependencyProperty<T>.WriteCall(w, method, arguments, metadata)) {
-				MemberScope = Parent.TypeNamePrefix,
-				ReferencedExtensions = metadata.UsedExtensions,
-				Condition = condition.Append(Condition)
-			};
 		}
 	}
 }

@@ -36,34 +36,15 @@ namespace Boilen.Primitives.Implementers {
 		}
 
 		private InitializationMember CreateRegistration(bool silverlight, CompilationSymbol condition) {
-			DependencyPropertyMetadata metadata = BuildRegistrationArguments(silverlight);
 			bool readOnlyKey = IsReadOnly && !silverlight;
 			string method = FieldTypeName + ".Register" + (Attached ? "Attached" : "") + (readOnlyKey ? "ReadOnly" : "");
-			var arguments = new[] { TypeRepository.EscapeString(AccessorName), "typeof(" + TypeName + ")", "typeof(" + Parent.TypeName + ")" };
-
-			var registration = new InitializationMember(DependencyPropertyKeyFieldName, w => WriteCall(w, method, arguments, metadata)) {
-				MemberScope = Parent.TypeNamePrefix,
-				ReferencedExtensions = metadata.UsedExtensions,
-				Condition = condition
-			};
+			var registration = CreateRegistration(DependencyPropertyKeyFieldName, method, RegistrationArguments, silverlight, condition);
 			if (IsReadOnly) {
 				registration.DependentInitializer = new InitializationMember(FieldName, DependencyPropertyUpdateName + (readOnlyKey ? ".DependencyProperty" : "")) {
 					MemberScope = Parent.TypeNamePrefix
 				};
 			}
 			return registration;
-		}
-
-		/// <summary>Writes a call whose arguments stand one to a line, the metadata last.</summary>
-		internal static void WriteCall(ICodeWriter writer, string method, IEnumerable<string> arguments, DependencyPropertyMetadata metadata) {
-			writer.Write(method);
-			using (Enclose.Parenthesis(writer))
-			using (Enclose.NewLine(writer))
-			using (Enclose.Indent(writer)) {
-				foreach (string argument in arguments)
-					writer.WriteLine(argument + ",");
-				metadata.Write(writer);
-			}
 		}
 	}
 }
