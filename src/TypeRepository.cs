@@ -142,7 +142,7 @@ namespace Boilen.Primitives {
             if(value == null)
                 return "null";
 
-            var str = value.ToString();
+            var str = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 
             if(value is string)
                 return EscapeString(str);
@@ -244,8 +244,7 @@ namespace Boilen.Primitives {
             if(ty != null)
                 return string.Format("typeof({0})", GetTypeName(ty));
 
-            // Other types fall back to ToString, which depends on the current culture for numbers
-            // such as doubles.
+            // Other types fall back to their invariant-culture text.
             return str;
         }
     
@@ -253,9 +252,7 @@ namespace Boilen.Primitives {
         /// <param name="value">The string to format.</param>
         /// <returns>The formatted representation of <paramref name="value"/>.</returns>
         public static string EscapeString(string value) {
-            // Only wraps the text in quotes; quotes, backslashes and newlines inside the value are
-            // not escaped.
-            return value.Length == 0 ? "string.Empty" : '"' + value + '"';
+            return value.Length == 0 ? "string.Empty" : '"' + value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") + '"';
         }
     
         /// <summary>Gets the name of the given color if it is in the <see cref="Colors"/> static class, else, null.</summary>

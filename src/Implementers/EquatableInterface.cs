@@ -393,13 +393,17 @@ namespace Boilen.Primitives.Implementers {
 
 			Func<ITarget, bool, string> formatSelector = FormatSelector ?? ((p, e) => null);
 			BlockMember body = new BlockMember(methodName, w => {
+				IEnumerable<ITarget> targets = GetTargets(equatableProperties, GetHashCodeImplementation).ToArray();
 				w.Write(returnType + " hash = ");
 				if (isBaseEquatable_) {
 					w.WriteLine("base.GetHashCode();");
-					w.Write("hash = ");
+					if (targets.Any())
+						w.Write("hash = ");
+				} else if (!targets.Any()) {
+					// Without terms every object hashes alike, which agrees with any Equals.
+					w.WriteLine("0;");
 				}
 
-				IEnumerable<ITarget> targets = GetTargets(equatableProperties, GetHashCodeImplementation);
 				Util.Iterate(targets,
 					(i, last) => {
 						w.Write("hash = ");

@@ -15,11 +15,11 @@ namespace Boilen.Primitives.Implementers
         PropertyNameConstants.ITarget, NotifyPropertyChangedInterface.ITarget
     {
         /// <summary>
-        /// Unconditional symbols are dropped so that a property required under both an
+        /// An unconditional symbol drops all others so that a property required under both an
         /// unconditional and a conditional symbol does not end up wrapped in an #if.
         /// </summary>
         private static readonly Func<CompilationSymbol, bool> conditional = c => !c.IsUnconditional;
-        private static readonly Func<CompilationSymbol, string> getSymbol = c => c.Symbol;
+        private static readonly Func<CompilationSymbol, string> getSymbol = c => c.ToString();
         internal const string DescriptionFormat = "Gets or sets {0}.";
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace Boilen.Primitives.Implementers
             {
                 // With several conditional symbols they are joined by " || ", e.g. "DEBUG ||
                 // TRACE", so the event is raised when any of them is defined.
-                IEnumerable<string> conditions = conditionalINotifyPropertyChanged_.Where(conditional).Select(getSymbol);
+                IEnumerable<string> conditions = conditionalINotifyPropertyChanged_.All(conditional) ? conditionalINotifyPropertyChanged_.Select(getSymbol) : new string[0];
                 string conditionSymbols = Util.Join(conditions, " || ");
                 // An empty join means at least one requesting condition was unconditional, so the
                 // raise is written without #if.

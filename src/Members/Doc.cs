@@ -325,10 +325,9 @@ namespace Boilen.Primitives.Members
       {
          Ensure.NotNull(replacements);
 
-         // Values are passed as the format with no arguments, so a literal brace in a value makes
-         // String.Format throw.
+         // Values are already formatted, so each is passed as the only argument.
          foreach (var pair in replacements)
-            AddReplacement(pair.Key, pair.Value);
+            AddReplacement(pair.Key, "{0}", pair.Value);
 
          return this;
       }
@@ -418,7 +417,8 @@ namespace Boilen.Primitives.Members
                   args[i] = String.Join(".", nameParts);
                }
 
-               output.AppendFormat(format, args);
+               // Without arguments the value is plain text, such as a generic type name in brace form.
+               output.Append(args.Length == 0 ? format : String.Format(format, args));
             }
 
             charIndex = endIndex + 1;

@@ -367,8 +367,8 @@ namespace Boilen.Primitives.Members
          Ensure.NotNullOrEmpty(format);
 
          guard.Arguments.Add(condition);
-         // The message is emitted as a C# string literal, so quotes inside format are not escaped.
-         guard.Arguments.Add('"' + format + '"');
+         // The message is emitted as a C# string literal.
+         guard.Arguments.Add(TypeRepository.EscapeString(format));
 
          foreach (var arg in remainingArgs)
             guard.Arguments.Add(arg);
@@ -442,9 +442,10 @@ namespace Boilen.Primitives.Members
 
          // Description checks are skipped because these descriptions were already validated when
          // the original guards were built.
-         return guards.Select(guard => new Guard(guard.doc_, guard.guardName_, valueName, guard.exceptionType_, guard.description_, false)
+         return guards.Select(guard => guard.IsEmpty ? guard : new Guard(guard.doc_, guard.guardName_, valueName, guard.exceptionType_, guard.description_, false)
          {
-            Priority = guard.Priority
+            Priority = guard.Priority,
+            IsValueGuard = guard.IsValueGuard
          }.SetArguments(guard.Arguments)).ToArray();
       }
 

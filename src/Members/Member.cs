@@ -205,7 +205,7 @@ namespace Boilen.Primitives.Members {
 
 			if (customizeGroup != null)
 				customizeGroup(symbolGroups, -1);
-			bool hasCompilationSpecificGroup = symbolGroups.Any(g => g.Key.IsUnconditional);
+			bool hasCompilationSpecificGroup = symbolGroups.Any(g => !g.Key.IsUnconditional);
 			for (int i = 0; i < symbolGroups.Length; i++) {
 				IGrouping<CompilationSymbol, T> conditionalGroup = symbolGroups[i];
 				CompilationSymbol symbol = conditionalGroup.Key;

@@ -26,8 +26,7 @@ namespace Boilen.Primitives.Members {
         /// <param name="returnType">The type this method returns.</param>
         /// <param name="body">The method body. Pass <c>null</c> to create a partial method declaration only.</param>
         public MethodMember(string name, string returnType, BlockMember body = null) : base(name, returnType, !IsConstructor(body), "public") {
-            // A null body makes this a partial method declaration; OnDocChanged reads Body without
-            // a null check.
+            // A null body makes this a partial method declaration.
             body_ = body;
 
             SpaceOutput = true;
@@ -108,7 +107,7 @@ namespace Boilen.Primitives.Members {
         protected override void OnDocChanged() {
             base.OnDocChanged();
 
-            if(Doc != null) {
+            if(Doc != null && Body != null) {
                 Doc.AddExceptions(Body.Guards);
             }
         }

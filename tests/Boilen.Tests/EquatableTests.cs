@@ -69,6 +69,10 @@ namespace Boilen.Tests
                 + "&& EqualityComparer<string>.Default.Equals(this._Name, other._Name)\n&& this.EqualsCore(other);", code);
             Assert.Contains("public sealed override int GetHashCode()\n{\nint hash = this.GetHashCodeCore();\nreturn hash;", code);
             Assert.DoesNotContain("operator", code);
+
+            string noTerms = Generate.Lines(new PartialType(typeof(Person))
+                .ImplementIEquatable(new string[0], e => e.SetEqualsImplementation(Implementation.Custom)));
+            Assert.Contains("public override int GetHashCode()\n{\nint hash = 0;\nreturn hash;", noTerms);
         }
 
         [Fact]

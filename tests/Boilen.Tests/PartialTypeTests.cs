@@ -83,6 +83,16 @@ namespace Boilen.Tests
 
             Assert.Contains("#if DEBUG\nprivate int _Count;\n#endif", code);
             Assert.Contains("#if SL3_0\nprivate string _Label;\n#else\nprivate double _Width;\n#endif", code);
+
+            string notifying = Generate.Lines(new PartialType(typeof(Person))
+                .AddMutableProperty<int>("Count", "the count")
+                .ImplementINotifyPropertyChanged(i => i.SetCondition(CompilationSymbol.NotSilverlight)));
+            Assert.Contains("this.CountChanged(oldValue);\n#if !SL3_0\nthis.OnPropertyChanged(CountPropertyName);\n#endif", notifying);
+            string everywhere = Generate.Lines(new PartialType(typeof(Person))
+                .AddMutableProperty<int>("Count", "the count")
+                .ImplementINotifyPropertyChanged()
+                .ImplementINotifyPropertyChanged(i => i.SetCondition("DEBUG")));
+            Assert.Contains("this.CountChanged(oldValue);\nthis.OnPropertyChanged(CountPropertyName);", everywhere);
         }
 
         [Fact]
@@ -129,6 +139,7 @@ namespace Boilen.Tests
 
             Assert.Equal("null", repository.GetValueString<string>(null));
             Assert.Equal("\"text\"", repository.GetValueString("text"));
+            Assert.Equal("\"a \\\"b\\\" c:\\\\d\\r\\n\"", repository.GetValueString("a \"b\" c:\\d\r\n"));
             Assert.Equal("string.Empty", repository.GetValueString(""));
             Assert.Equal("true", repository.GetValueString(true));
             Assert.Equal("double.NaN", repository.GetValueString(double.NaN));
@@ -144,6 +155,17 @@ namespace Boilen.Tests
             Assert.Equal("new SolidColorBrush(Colors.Red)", repository.GetValueString(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red), true));
             Assert.Equal("new SolidColorBrush(Color.FromArgb(0x80, 0x1, 0x2, 0x3))", repository.GetValueString(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(0x80, 1, 2, 3))));
             Assert.Equal("typeof(List<int>)", repository.GetValueString(typeof(System.Collections.Generic.List<int>)));
+
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("new Size(1.5, 2)", repository.GetValueString(new Size(1.5, 2)));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -115,6 +115,7 @@ namespace Boilen.Tests
                 .AddMutableProperty<string>("Name", "the name", p => p
                     .AccessorSatisfies("the person is frozen", "!this.IsFrozen", "Cannot change a frozen person.")
                     .AddGuard(Guard.NotNull(new Doc("Name", "name", "string"), "name", false), null)
+                    .AddGuard(Guard.Empty, null)
                     .AddAttribute(typeof(BrowsableAttribute), false)
                     .AddAttribute(typeof(DefaultValueAttribute), CompilationSymbol.Silverlight, new[] { "\"none\"" })
                     .SetCategory("Identity")
@@ -134,6 +135,20 @@ namespace Boilen.Tests
             Assert.Contains("using Boilen.Restricted;", code);
             Assert.Contains("public new int Age", code);
             Assert.Throws<InvalidOperationException>(() => new PartialType(typeof(Person)).AddMutableProperty<int>("Age", "the age", p => p.AddAttribute(typeof(string), true)));
+
+            var renamed = Guard.ChangeValueName(new[] { Guard.AccessorSatisfies(new Doc("Name", "name", "string"), "this", "frozen", "!this.IsFrozen", "Frozen \"now\".") }, "value");
+            Assert.True(renamed[0].IsValueGuard);
+            Assert.Equal("\"Frozen \\\"now\\\".\"", renamed[0].Arguments[1]);
+        }
+
+        [Fact]
+        public void DocsTakeGenericNamesFromExpandersAndReplacements()
+        {
+            string code = Generate.Lines(new PartialType(typeof(Person))
+                .AddMutableProperty<List<int>>("Items", "the %type% of the page", p => p.Replacements.Add("page", "{0}", "<see cref='List{T}'/>")));
+
+            Assert.Contains("/// Gets or sets the List{T} of the <see cref='List{T}'/>.", code);
+            Assert.NotNull(new MethodMember("Refresh", "void") { Doc = new Doc("Refresh", "Refresh", "void") }.Doc);
         }
     }
 }
