@@ -812,7 +812,7 @@ namespace Boilen.Primitives
 							// Instance initializers split by whether the value comes from a
 							// parameter; static ones split into the type initializer and
 							// OnApplyTemplate.
-							var listToAddInitialierTo =
+							var listToAddInitializerTo =
 								(modifiableMember.IsInstance
 									? (modifiableMember.IsParameterValue
 										? initFromParam
@@ -823,7 +823,7 @@ namespace Boilen.Primitives
 										: initType
 										)
 									);
-							listToAddInitialierTo.Add(modifiableMember);
+							listToAddInitializerTo.Add(modifiableMember);
 						}
 						else
 						{

@@ -20,7 +20,7 @@ namespace Boilen
         /// <summary>
         /// Initializes a new <see cref="AliasTypeAttribute"/> with the given arguments.
         /// </summary>
-        /// <param name="alias">The type to use when writing the unadorecd name.</param>
+        /// <param name="alias">The type to use when writing the unadorned name.</param>
         /// <exception cref="ArgumentNullException">
         /// Thrown when any of the arguments are <see langword="null"/>.
         /// </exception>

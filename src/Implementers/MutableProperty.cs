@@ -140,14 +140,14 @@ namespace Boilen.Primitives.Implementers
                     Attributes = { AttributeMember.SuppressUnusedPartialParameters }
                 };
 
-                // does the setter have a reduced accessiblity?
+                // does the setter have a reduced accessibility?
                 bool isReduced = SetterAccessibility > Accessibility;
                 // Accessibility values are ordered so a larger value is more restrictive; only
                 // then is a modifier written on the setter, since C# rejects an accessor modifier
                 // that is not more restrictive than the property.
-                string acccessibilityPrefix = isReduced ? AccessorImplementer<T>.GetAccessibilityValue(SetterAccessibility) + " " : "";
+                string accessibilityPrefix = isReduced ? AccessorImplementer<T>.GetAccessibilityValue(SetterAccessibility) + " " : "";
 
-                BlockMember update = CreateAccessorBlock(acccessibilityPrefix + UpdateAccessorName, WriteAssignmentBody);
+                BlockMember update = CreateAccessorBlock(accessibilityPrefix + UpdateAccessorName, WriteAssignmentBody);
                 // Coercion runs before the body, so the equality check compares against the
                 // coerced value.
                 update.PreContent = w => w.WriteLine("this.{0}(ref value);", CoerceAction);
@@ -188,7 +188,7 @@ namespace Boilen.Primitives.Implementers
         }
 
         /// <summary>
-        /// Writes the core body of the assigment methods.
+        /// Writes the core body of the assignment methods.
         /// </summary>
         private void WriteAssignmentInnerBody(ICodeWriter writer)
         {

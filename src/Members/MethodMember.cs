@@ -51,7 +51,7 @@ namespace Boilen.Primitives.Members {
                 var existingDoc = XmlDocumentation.GetDocMember(existingMethod);
                 // A param element without a name attribute, or two with the same name, throws here
                 // and sends every parameter down the empty-doc path.
-                documentation = existingDoc.Elements("param").ToDictionary(paramDoc => paramDoc.Attribute("name").Value, paramdDoc => paramdDoc.GetElementValue());
+                documentation = existingDoc.Elements("param").ToDictionary(paramDoc => paramDoc.Attribute("name").Value, paramDoc => paramDoc.GetElementValue());
             } catch(Exception e) {
                 Debug.WriteLine(string.Format("Could not get documentation for existing method {0}:{1}{2}", existingMethod, Environment.NewLine, e));
                 // Every parameter gets an empty doc instead of failing.
