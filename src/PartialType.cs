@@ -89,8 +89,8 @@ namespace Boilen.Primitives
 				// The implementer declares Freezable members only when the base type is exactly
 				// Freezable; a type deriving from a further Freezable subclass inherits them
 				// instead.
-				bool declareFreezableMembers = (BaseType != typeof(Freezable));
-				Implementers.Add(new FreezableImplementer(this) { DeclareMembers = !declareFreezableMembers });
+				bool inheritsFreezableMembers = (BaseType != typeof(Freezable));
+				Implementers.Add(new FreezableImplementer(this) { DeclareMembers = !inheritsFreezableMembers });
 			}
 		}
 
@@ -706,22 +706,21 @@ namespace Boilen.Primitives
 
 				public void Write(ICodeWriter writer)
 				{
-					// Despite its name, isFirst is true once a bucket has been written and then
-					// adds the separating blank lines.
-					bool isFirst = false;
+					// Once a bucket has been written, each further one is led by blank lines.
+					bool hasWrittenList = false;
 					writer.WriteLine();
 					foreach (var list in Lists)
 					{
 						if (list.Any())
 						{
-							if (isFirst)
+							if (hasWrittenList)
 							{
 								writer.WriteLine();
 								writer.WriteLine();
 							}
 							else
 							{
-								isFirst = true;
+								hasWrittenList = true;
 							}
 							Member.WriteMembers(writer, list);
 						}
@@ -808,22 +807,22 @@ namespace Boilen.Primitives
 						}
 						if (memberId == MemberId.Initializer)
 						{
-							var modifiableMember = (InitializationMember)member;
+							var initializer = (InitializationMember)member;
 							// Instance initializers split by whether the value comes from a
 							// parameter; static ones split into the type initializer and
 							// OnApplyTemplate.
 							var listToAddInitializerTo =
-								(modifiableMember.IsInstance
-									? (modifiableMember.IsParameterValue
+								(initializer.IsInstance
+									? (initializer.IsParameterValue
 										? initFromParam
 										: initInstance
 										)
-									: (modifiableMember.IsOnApplyTemplate
+									: (initializer.IsOnApplyTemplate
 										? initTemplate
 										: initType
 										)
 									);
-							listToAddInitializerTo.Add(modifiableMember);
+							listToAddInitializerTo.Add(initializer);
 						}
 						else
 						{
@@ -860,10 +859,10 @@ namespace Boilen.Primitives
 						var baseParameters = new ParameterMember[0];
 						// The base constructor with the most parameters is forwarded to, including
 						// non-public ones; with none, there are no base parameters.
-						var baseConstructorArgument = Parent.BaseType.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).OrderByDescending(c => c.GetParameters().Length);
-						if (baseConstructorArgument.Any())
+						var baseConstructors = Parent.BaseType.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).OrderByDescending(c => c.GetParameters().Length);
+						if (baseConstructors.Any())
 						{
-							baseParameters = MethodMember.GetParameters(baseConstructorArgument.First(), CreateParameter).ToArray();
+							baseParameters = MethodMember.GetParameters(baseConstructors.First(), CreateParameter).ToArray();
 						}
 
 						var initOnlyFromValue = FilterInitializers(initInstance, initFromParam);

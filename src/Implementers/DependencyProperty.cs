@@ -1270,7 +1270,7 @@ namespace Boilen.Primitives.Implementers
 		{
 			string returnType = getAccessor ? TypeName : "void";
 			string accessorPrefix = getAccessor ? "Get" : "Set";
-			string slFullAccessorName = accessorPrefix + AccessorName;
+			string accessorMethodName = accessorPrefix + AccessorName;
 			
 			string memberModifiers = (getAccessor || !IsReadOnly ? AccessorModifiers
 					: AccessorImplementer<T>.GetAccessibilityValue(SetterAccessibility)) + " ";
@@ -1301,12 +1301,12 @@ namespace Boilen.Primitives.Implementers
 			ParameterMember firstParameter = parameters.First();
 			string firstParameterName = firstParameter.Name;
 			
-			string slFullPropertyName = getAccessor ? DependencyPropertyObserveName : DependencyPropertyUpdateName;
+			string dependencyPropertyName = getAccessor ? DependencyPropertyObserveName : DependencyPropertyUpdateName;
 			string body = getAccessor ? "return ({0}){1}.GetValue({2});" : "{1}.SetValue({2}, value);";
 
 
-			BlockMember accessorMethodBody = new BlockMember(slFullAccessorName,
-				String.Format(body, TypeName, firstParameterName, slFullPropertyName));
+			BlockMember accessorMethodBody = new BlockMember(accessorMethodName,
+				String.Format(body, TypeName, firstParameterName, dependencyPropertyName));
 			// The element argument is null-guarded before GetValue or SetValue is called.
 			accessorMethodBody.AddGuards(new[] { Guard.NotNull(CreateDoc(null), firstParameterName, true) });
 
@@ -1319,7 +1319,7 @@ namespace Boilen.Primitives.Implementers
 			if (Description != null)
 				doc.AddDocElement("remarks", accessorPrefix + "s {0}.", Description);
 			
-			return new MethodMember(slFullAccessorName, returnType, accessorMethodBody)
+			return new MethodMember(accessorMethodName, returnType, accessorMethodBody)
 			{
 				Doc = doc,
 				Modifiers = memberModifiers + "static"

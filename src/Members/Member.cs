@@ -239,8 +239,8 @@ namespace Boilen.Primitives.Members {
 
 				// #endif is written only after the last group of a symbol. For an #if/#else pair,
 				// only the #else group closes it.
-				bool prevWasCompilationSpecific = shouldEnclose && (lastConditionalGroup || nextSymbol.Symbol != symbol.Symbol);
-				if (prevWasCompilationSpecific) {
+				bool endsCondition = shouldEnclose && (lastConditionalGroup || nextSymbol.Symbol != symbol.Symbol);
+				if (endsCondition) {
 					writer.WriteUnindented("#endif");
 					// When customizeGroup is set, it handles what follows #endif, so no line break
 					// is forced here.
