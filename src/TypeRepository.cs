@@ -176,16 +176,16 @@ namespace Boilen.Primitives {
                     return "double.NegativeInfinity";
             }
 
-            var s2 = value as Size?;
+            var size = value as Size?;
 
-            if(s2.HasValue) {
+            if(size.HasValue) {
                 // Checked before reading Width and Height, because the empty size is not a pair of
                 // ordinary finite numbers.
-                if(s2.Value.IsEmpty)
+                if(size.Value.IsEmpty)
                     return "Size.Empty";
 
-                string w = GetValueString(s2.Value.Width,  silverlight),
-                       h = GetValueString(s2.Value.Height, silverlight);
+                string w = GetValueString(size.Value.Width,  silverlight),
+                       h = GetValueString(size.Value.Height, silverlight);
             
                 return string.Format("new {0}({1}, {2})", typeof(Size).Name, w, h);
             }
@@ -202,26 +202,26 @@ namespace Boilen.Primitives {
             var t = value as Thickness?;
 
             if(t.HasValue) {
-                string tp = GetValueString(t.Value.Top,    silverlight),
-                       lt = GetValueString(t.Value.Left,   silverlight),
-                       rt = GetValueString(t.Value.Right,  silverlight),
-                       bt = GetValueString(t.Value.Bottom, silverlight);
+                string top = GetValueString(t.Value.Top,    silverlight),
+                       left = GetValueString(t.Value.Left,   silverlight),
+                       right = GetValueString(t.Value.Right,  silverlight),
+                       bottom = GetValueString(t.Value.Bottom, silverlight);
             
                 // Compares the formatted strings, so four equal sides collapse to the
                 // single-argument form, e.g. "new Thickness(5)".
-                bool all_same = new HashSet<string> { tp, lt, rt, bt }.Count == 1;
+                bool allSame = new HashSet<string> { top, left, right, bottom }.Count == 1;
 
-                string format = "new {0}({1}" + (all_same ? "" : ", {2}, {3}, {4}") + ")";
+                string format = "new {0}({1}" + (allSame ? "" : ", {2}, {3}, {4}") + ")";
 
                 // Argument order is left, top, right, bottom to match the constructor; slots 2 to
                 // 4 are ignored when all sides are equal.
-                return string.Format(format, typeof(Thickness).Name, lt, tp, rt, bt);
+                return string.Format(format, typeof(Thickness).Name, left, top, right, bottom);
             }
         
-            var b2 = value as SolidColorBrush;
+            var brush = value as SolidColorBrush;
 
-            if(b2 != null) {
-                Color c = b2.Color;
+            if(brush != null) {
+                Color c = brush.Color;
                 string colorName = GetColorName(c), newFormat;
 
                 // Unnamed colors get an explicit ARGB call in hex; named ones use Colors under
@@ -239,10 +239,10 @@ namespace Boilen.Primitives {
                 return string.Format(newFormat, colorName, c.A, c.R, c.G, c.B);
             }
 
-            var ty = value as Type;
+            var typeValue = value as Type;
 
-            if(ty != null)
-                return string.Format("typeof({0})", GetTypeName(ty));
+            if(typeValue != null)
+                return string.Format("typeof({0})", GetTypeName(typeValue));
 
             // Other types fall back to their invariant-culture text.
             return str;
@@ -275,15 +275,15 @@ namespace Boilen.Primitives {
 
             // Precedence: template attribute, then alias attribute, then a global alias, then the
             // real namespace.
-            var template_attribute = type.GetAttribute<TemplateTypeAttribute>();
+            var templateAttribute = type.GetAttribute<TemplateTypeAttribute>();
 
-            if(template_attribute != null)
-                return template_attribute.Namespace ?? "";
+            if(templateAttribute != null)
+                return templateAttribute.Namespace ?? "";
 
-            var alias_attribute = type.GetAttribute<AliasTypeAttribute>();
+            var aliasAttribute = type.GetAttribute<AliasTypeAttribute>();
 
-            if(alias_attribute != null)
-                return GetAliasTypeNamespaceCore(type.Name, alias_attribute.Alias);
+            if(aliasAttribute != null)
+                return GetAliasTypeNamespaceCore(type.Name, aliasAttribute.Alias);
 
             if(AliasedTypes.ContainsKey(type))
                 return GetAliasTypeNamespaceCore(AliasedTypes[type], type);
