@@ -654,19 +654,18 @@ namespace Boilen.Primitives.Implementers
 			string typeName = Doc.GetDocTypeName(Parent.TypeFullName, false);
 			Doc doc = CreateDoc(FieldName)
 				.AddSummary("Identifies the <see cref='P:{0}.{1}'/> {2} property.",
-					typeName, AccessorName, attachedPropertyWord);
-			Doc returnsDoc = doc
+					typeName, AccessorName, attachedPropertyWord)
 				.AddReturns("The identifier for the <see cref='P:{0}.{1}'/> {2} property.",
 					typeName, AccessorName, attachedPropertyWord);
 			
 			// INCLUDE DOC ELEMENTS?
 
 			if (Attached && Description == null)
-				returnsDoc
+				doc
 					.UseIncludeTag()
 					.UseDocMembers(false);
 			
-			return returnsDoc;
+			return doc;
 		}
 
 		protected virtual Doc CreateAccessorDoc()
@@ -714,7 +713,7 @@ namespace Boilen.Primitives.Implementers
 			var usedForChangedCallback = IsChangedCallbackShimRequired;
 			// When the shim is registered as the core callback, the user's changed handler must
 			// not also be added as a metadata argument, or it would fill a second callback slot.
-			var corePropertyChangedCallback = mixedMode ? true : usedForChangedCallback;
+			var corePropertyChangedCallback = mixedMode || usedForChangedCallback;
 			
 			if (corePropertyChangedCallback)
 			{
@@ -1184,8 +1183,7 @@ namespace Boilen.Primitives.Implementers
 				}
 				else if (changedHandler != null)
 				{
-					// The second format argument is unused by the format string.
-					w.WriteLine("{0}(this, null);", changedHandler, typeof(System.Windows.DependencyPropertyChangedEventArgs).Name);
+					w.WriteLine("{0}(this, null);", changedHandler);
 				}
 				
 				if (IsParentFreezable)
