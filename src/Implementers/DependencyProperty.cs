@@ -272,8 +272,8 @@ namespace Boilen.Primitives.Implementers
 		{
 			get
 			{
-				// Options are emulated in the shim only when the property can compile for the
-				// browser plugin.
+				// Options are emulated in the shim only when the property can compile for
+				// Silverlight.
 				return !Condition.Equals(CompilationSymbol.NotSilverlight) && Options != WinFrameworkPropertyMetadataOptions.None;
 			}
 		}
@@ -303,7 +303,7 @@ namespace Boilen.Primitives.Implementers
 			get
 			{
 				// Any shim, key, options or derived property needs a static initializer; otherwise
-				// one is needed only with a shimmed changed callback or a browser-plugin-specific
+				// one is needed only with a shimmed changed callback or a Silverlight-specific
 				// default.
 				if (IsSilverlightShimRequired || FromExistingProperty || IsSilverlightFreezableHelperRequired || IsReadOnly || Options != WinFrameworkPropertyMetadataOptions.None)
 					return true;
@@ -333,10 +333,9 @@ namespace Boilen.Primitives.Implementers
 					? AttributeMember.SuppressStaticMembersInGenericTypes
 					:  AttributeMember.EmptyAttribute;
 
-				// A read-only property gets a private key field and a public identifier for the
-				// desktop framework, and for the browser plugin a private key plus an internal
-				// identifier both typed as DependencyProperty, since that framework has no key
-				// type.
+				// A read-only property gets a private key field and a public identifier for WPF,
+				// and for Silverlight a private key plus an internal identifier both typed as
+				// DependencyProperty, since Silverlight has no key type.
 				if (IsReadOnly)
 				{
 					// PUBLIC FIELDS.
@@ -458,7 +457,7 @@ namespace Boilen.Primitives.Implementers
 					
 					MethodMember callbackShim = CreateChangedCallbackShim(args);
 					
-					// Without a browser-plugin shim, one shim serves both frameworks, so its
+					// Without a Silverlight shim, one shim serves both frameworks, so its
 					// condition is cleared.
 					if (!IsSilverlightShimRequired)
 						callbackShim.Condition = CompilationSymbol.None;
@@ -706,8 +705,8 @@ namespace Boilen.Primitives.Implementers
 				}
 			}
 
-			// In browser-plugin mode with a shim, metadata always points at the shim, which then
-			// calls coerce, validate and changed itself, because that framework's metadata cannot
+			// In Silverlight mode with a shim, metadata always points at the shim, which then
+			// calls coerce, validate and changed itself, because Silverlight's metadata cannot
 			// take those callbacks directly.
 			var mixedMode = silverlight && IsSilverlightShimRequired;
 			var usedForChangedCallback = IsChangedCallbackShimRequired;
@@ -761,7 +760,7 @@ namespace Boilen.Primitives.Implementers
 			args.CoerceHandler = CreateCallbackString(coerceFormat, coerceCallbackName_,
 				CoerceHandler ?? CoerceAction);
 			
-			// The browser-plugin metadata has no coerce parameter; there the handler is only
+			// The Silverlight metadata has no coerce parameter; there the handler is only
 			// invoked from the shim.
 			if (!silverlight)
 				args.AddMetadataArgument(args.CoerceHandler, DependencyPropertyMetadataKind.UI);
@@ -1235,7 +1234,7 @@ namespace Boilen.Primitives.Implementers
 				case WinFrameworkPropertyMetadataOptions.Journal:
 				case WinFrameworkPropertyMetadataOptions.OverridesInheritanceBehavior:
 				case WinFrameworkPropertyMetadataOptions.SubPropertiesDoNotAffectRender:
-					// Flags with no browser-plugin equivalent fail generation instead of being
+					// Flags with no Silverlight equivalent fail generation instead of being
 					// silently dropped.
 					throw new NotSupportedException(String.Format("{0} metadata flag value is not supported in silverlight.", option));
 				default:

@@ -18,7 +18,7 @@ namespace Boilen.Primitives.Implementers {
 		protected override IEnumerable<InitializationMember> Initializers {
 			get {
 				// Silverlight registers neither read-only properties nor the options and shims of
-				// the desktop framework, so it then gets a registration of its own.
+				// WPF, so it then gets a registration of its own.
 				bool silverlightRequired = IsSilverlightInitializerRequired;
 				yield return CreateRegistration(false, silverlightRequired ? CompilationSymbol.NotSilverlight.Append(Condition) : CompilationSymbol.None);
 				if (silverlightRequired)
