@@ -93,10 +93,10 @@ namespace Boilen.Primitives {
             // Strips the generic arity suffix, e.g. "List`1" becomes "List"; an index of 0 is left
             // alone.
             string name = CommonTypes.ContainsKey(type) ? CommonTypes[type] : type.Name;
-            int extra = name.IndexOf('`');
+            int aritySuffixIndex = name.IndexOf('`');
 
-            if(extra > 0)
-                name = name.Substring(0, extra);
+            if(aritySuffixIndex > 0)
+                name = name.Substring(0, aritySuffixIndex);
 
             return name;
         }

@@ -7,7 +7,6 @@ using System.Xml.Linq;
 
 using Boilen.Primitives.Members;
 
-using WinFrameworkPropertyMetadata = System.Windows.FrameworkPropertyMetadata;
 using WinFrameworkPropertyMetadataOptions = System.Windows.FrameworkPropertyMetadataOptions;
 
 namespace Boilen.Primitives.Implementers

@@ -249,7 +249,7 @@ namespace Boilen.Primitives.Members
 
             // True gives the numbered form "Dictionary{T0,T1}", or "List{T}" for one argument;
             // false gives the arity form "Dictionary`2".
-            if (showNumberedGenericArguments.GetValueOrDefault() && showNumberedGenericArguments.HasValue)
+            if (showNumberedGenericArguments.Value)
             {
                var arg = numberOfArguments == 1 ? "T" : String.Join(",", Enumerable.Range(0, numberOfArguments).Select(i => "T" + i));
                typeName = nonGenericTypeName + "{" + arg + "}";
