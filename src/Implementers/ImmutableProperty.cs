@@ -53,11 +53,11 @@ namespace Boilen.Primitives.Implementers {
                 }
 
                 foreach (var condition in DefaultValues.Keys) {
-                    var default_ = DefaultValues[condition];
+                    var defaultValue = DefaultValues[condition];
 
                     // Each default is bound to its condition, so the generated code assigns it
                     // only when that condition applies.
-                    yield return new InitializationMember(FieldName, default_) { Condition = condition };
+                    yield return new InitializationMember(FieldName, defaultValue) { Condition = condition };
                 }
             }
         }
