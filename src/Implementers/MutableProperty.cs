@@ -212,7 +212,7 @@ namespace Boilen.Primitives.Implementers
 
                 // The argument names the constant produced by PropertyNameConstants, e.g.
                 // "this.OnPropertyChanged(NamePropertyName);" for accessor Name.
-                string raisePropertyChanged = string.Format("this.OnPropertyChanged({0}{1});", AccessorName, "PropertyName");
+                string raisePropertyChanged = string.Format("this.OnPropertyChanged({0}{1});", AccessorName, PropertyNameConstants.NameSuffix);
                 if (isConditional)
                 {
                     // Preprocessor directives must start their own line, so they are written

@@ -21,6 +21,9 @@ namespace Boilen.Primitives.Implementers {
 			void Prepare(PropertyNameConstants implementer);
 		}
 
+		/// <summary>The suffix that turns a property name into the name of its constant.</summary>
+		internal const string NameSuffix = "PropertyName";
+
 		/// <summary>Initializes a new instance of the <see cref="PropertyNameConstants"/> class.</summary>
 		/// <param name="parent">The parent type.</param>
 		public PropertyNameConstants(PartialType parent)
@@ -37,7 +40,7 @@ namespace Boilen.Primitives.Implementers {
 		protected override IEnumerable<Member> GetMembers() {
 			var group = new MemberGroup("Property Name Constants");
 			foreach (var target in GetTargetData<ITarget, ITarget>(t => t.ShouldCreateConstant, t => t)) {
-				string name = target.PropertyName + "PropertyName";
+				string name = target.PropertyName + NameSuffix;
 				group.Members.Add(new ConstantMember(name, TypeName, TypeRepository.EscapeString(target.PropertyName)) {
 					Doc = CreateDoc(name).AddSummary("The name of the {0} property.", "%see:" + target.PropertyName + "%"),
 					Modifiers = target.Accessibility + " const"
